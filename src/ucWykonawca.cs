@@ -73,7 +73,7 @@ namespace miniPortalSzyfrowanie
                 {
                     // The temporary archive takes the same file name as the chosen output, e.g.
                     // C:\oferty\a.zip becomes a.zip in the temp folder.
-                    String[] arrPath = saveDataFileDialog.FileName.Split('\\');
+                    String[] arrPath = saveDataFileDialog.FileName.Split(Path.DirectorySeparatorChar);
                     String pathPlikZip = arrPath[arrPath.Length - 1];
 
                     // ZipFile.Open in Create mode throws if the file already exists, so a leftover

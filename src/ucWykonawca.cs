@@ -65,9 +65,7 @@ namespace miniPortalSzyfrowanie
 
         private void btnSzyfruj_Click(object sender, EventArgs e)
         {
-            // The check runs against the whole key path, not only the file name, and lowercases
-            // only the identifier, so a key path with an uppercase identifier never matches.
-            if (ofdKluczPub.FileName.Contains(txtIdPostepowanoa.Text.ToLower()))
+            if (ofdKluczPub.SafeFileName.ToLower().Contains(txtIdPostepowanoa.Text.ToLower()))
             {
                 if (saveDataFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {

@@ -40,7 +40,7 @@ namespace miniPortalSzyfrowanie.Tests
             byte[] offer = Guid.NewGuid().ToByteArray();
             string offerPath = Path.Combine(_dir, "oferta.pdf");
             File.WriteAllBytes(offerPath, offer);
-            string keyPath = Path.Combine(_dir, "klucz_" + Id + ".asc");
+            string keyPath = Path.Combine(_dir, "klucz_" + Id.ToUpper() + ".asc");
             File.Copy(TestFile("klucz_pub.asc"), keyPath);
             string output = Path.Combine(_dir, Guid.NewGuid() + ".zip");
 
@@ -62,6 +62,23 @@ namespace miniPortalSzyfrowanie.Tests
                 Assert.Equal(offer, content.ToArray());
             }
             Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "*" + Path.GetFileName(output)));
+        }
+
+        [Fact]
+        public void RefusesAKeyOfAnotherProcedureKeptInAFolderNamedAfterTheIdentifier()
+        {
+            string offerPath = Path.Combine(_dir, "oferta.pdf");
+            File.WriteAllText(offerPath, "oferta");
+            string keyPath = Path.Combine(Directory.CreateDirectory(Path.Combine(_dir, Id)).FullName, "klucz_" + Guid.NewGuid() + ".asc");
+            File.Copy(TestFile("klucz_pub.asc"), keyPath);
+
+            _control.Controls["txtIdPostepowanoa"].Text = Id;
+            Press("btnWybierzPlik", offerPath);
+            Press("btnWybierzKlucz", keyPath);
+            Press("btnSzyfruj", Path.Combine(_dir, "oferta.zip"));
+
+            Assert.Equal(new[] { "file", "file", "message" }, _dialogs);
+            Assert.Equal(2, Directory.GetFiles(_dir, "*", SearchOption.AllDirectories).Length);
         }
 
         public void Dispose()

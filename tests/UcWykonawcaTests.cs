@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Windows.Forms;
-using miniPortalSzyfrowanie;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Xunit;
 

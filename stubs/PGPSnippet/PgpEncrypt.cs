@@ -1,6 +1,5 @@
 // Stand-in for the PGPSnippet library, which no package registry serves: only the member that
 // ucWykonawca calls, doing the real OpenPGP encryption with BouncyCastle.
-using System;
 using System.IO;
 using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;

@@ -86,14 +86,18 @@ namespace miniPortalSzyfrowanie
                         archive.CreateEntryFromFile(ofdPlikSzyfrowanie.FileName, ofdPlikSzyfrowanie.SafeFileName);
                     }
 
-                    // The temporary archive is the input and the chosen save path is the output.
-                    PgpEncrypt.EncryptFile(saveDataFileDialog.FileName, Path.GetTempPath() + @"\" + pathPlikZip, ofdKluczPub.FileName, true, true);
-
-                    // This is reached only if encryption returns normally; an exception leaves the
-                    // plain archive in the temp folder.
-                    if (File.Exists(Path.GetTempPath() + @"\" + pathPlikZip))
+                    try
                     {
-                        File.Delete(Path.GetTempPath() + @"\" + pathPlikZip);
+                        // The temporary archive is the input and the chosen save path is the output.
+                        PgpEncrypt.EncryptFile(saveDataFileDialog.FileName, Path.GetTempPath() + @"\" + pathPlikZip, ofdKluczPub.FileName, true, true);
+                    }
+                    finally
+                    {
+                        // The plain archive goes even when encryption throws.
+                        if (File.Exists(Path.GetTempPath() + @"\" + pathPlikZip))
+                        {
+                            File.Delete(Path.GetTempPath() + @"\" + pathPlikZip);
+                        }
                     }
 
                     MessageBox.Show("Plik zaszyfrowany poprawnie.");
